@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Windows.Media;
 using System.IO;
-using FJ.Core;
 
 namespace Ozeki.MediaGateway.Audio
 {
@@ -80,6 +79,7 @@ namespace Ozeki.MediaGateway.Audio
 
             // PCM specific
             byteRate = sampleRate * channelCount * BitsPerSample / 8;
+            blockAlign = (short)(channelCount * BitsPerSample / 8);
 
         }
 

@@ -54,7 +54,9 @@ namespace Ozeki.MediaGateway.SocketClient
                 this.clientSocket.ReceiveBufferSize = this.clientSocket.SendBufferSize = BUFFER_SIZE;
                 SocketAsyncEventArgs connectEventArgs = new SocketAsyncEventArgs {
                     RemoteEndPoint = new DnsEndPoint(hostPort[0], int.Parse(hostPort[1]) + 1),
+#if SILVERLIGHT
                     SocketClientAccessPolicyProtocol = SocketClientAccessPolicyProtocol.Tcp
+#endif
                 };
                 connectEventArgs.Completed += OnConncetCompleted;
                 clientSocket.ConnectAsync(connectEventArgs);     
