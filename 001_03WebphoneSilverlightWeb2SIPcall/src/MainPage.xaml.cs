@@ -66,7 +66,7 @@ namespace _03_Webphone_Silverlight_Web2SIP_calls
         {
             switch (e.Item)
             {
-                case ConnectionState.Connected:
+                case ConnectionState.Success:
                     // connection was successful
                     this.txtboxInfo.Text = "Online";
                     // The field is set directly, not through setPhoneState, so both buttons stay
