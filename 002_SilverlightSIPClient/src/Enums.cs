@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 
 namespace SilverlightSIPClient
 {
@@ -20,6 +18,7 @@ namespace SilverlightSIPClient
         Created,
         Setup,
         Error,
+        ProgressReceived,
         Ringing,
         RingingWithEarlyMedia,
         LocalHeld,

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 using SilverlightSIPClient;
 using System.ComponentModel;
 using Ozeki.MediaGateway;
@@ -152,15 +150,15 @@ namespace SilverlightSIPClient
             Invoke(delegate {
                 // Connection states not listed leave both texts unchanged.
                 switch(e.Item) {
-                    case ConnectionState.ConnectionSuccess:
+                    case ConnectionState.Success:
                         this.CallInfo = "Connection success";
                         this.ConnectionStatus = "Online";
                         break;
-                    case ConnectionState.ConnectionFailed:
+                    case ConnectionState.Failed:
                         this.ConnectionStatus = "Offline";
                         this.CallInfo = "Connection failed";
                         break;
-                    case ConnectionState.ConnectionClosed:
+                    case ConnectionState.Closed:
                         this.ConnectionStatus = "Offline";
                         this.CallInfo = "Connection closed";
                         break;

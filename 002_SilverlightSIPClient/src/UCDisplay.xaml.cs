@@ -1,8 +1,6 @@
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 
 namespace SilverlightSIPClient
 {
@@ -21,6 +19,7 @@ namespace SilverlightSIPClient
 
         private void ClockTick(object d)
         {
+            Dispatcher.BeginInvoke(() => TBlockTime.Text = System.DateTime.Now.ToString("HH:mm"));
         }
 
 
