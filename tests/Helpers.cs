@@ -110,6 +110,17 @@ namespace Tests
             Assert.True(done.Wait(5000));
         }
 
+        /// <summary>What the app reports of an exception that escapes an action on the UI thread; the UI thread goes on.</summary>
+        public static string ReportOfUnhandledException(Action createApp)
+        {
+            return Capture(() =>
+            {
+                createApp();
+                Deployment.Current.Dispatcher.BeginInvoke(() => { throw new InvalidOperationException("Broken \"quote\""); });
+                Drain();
+            });
+        }
+
         /// <summary>What the action writes to the standard output and error.</summary>
         public static string Capture(Action action)
         {

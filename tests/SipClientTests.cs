@@ -25,6 +25,15 @@ namespace Tests
             phone.Send("click Pick up");
         }
 
+        /// <summary>Line 1001 calls line 1000, which picks up.</summary>
+        static void Answer(Phone callee, Phone caller)
+        {
+            Dial(caller, "1000");
+            callee.Expect("TBlockCallInfo", "Incoming call from 1001");
+            callee.Send("click Pick up");
+            caller.Expect("TBlockCallInfo", "InCall");
+        }
+
         [Fact]
         public void ConnectShowsOnlineAndTheRegisteredLine()
         {
@@ -116,10 +125,7 @@ namespace Tests
             using (Phone callee = Registered("1000"))
             using (Phone caller = Registered("1001"))
             {
-                Dial(caller, "1000");
-                callee.Expect("TBlockCallInfo", "Incoming call from 1001");
-                callee.Send("click Pick up");
-                caller.Expect("TBlockCallInfo", "InCall");
+                Answer(callee, caller);
                 caller.Send("click Hang up");
                 caller.Expect("TBlockCalledNumber", "");
                 callee.Expect("TBlockCallInfo", "Completed");
@@ -149,10 +155,7 @@ namespace Tests
             using (Phone callee = Registered("1000"))
             using (Phone caller = Registered("1001"))
             {
-                Dial(caller, "1000");
-                callee.Expect("TBlockCallInfo", "Incoming call from 1001");
-                callee.Send("click Pick up");
-                caller.Expect("TBlockCallInfo", "InCall");
+                Answer(callee, caller);
                 caller.Send("click 7");
                 callee.Expect("TBlockCallInfo", "DTMF signal received: 7 ");
                 gateway.WaitFor("1001 -> StopDtmf 7");
@@ -191,13 +194,7 @@ namespace Tests
         [Fact]
         public void UnhandledExceptionIsReportedThroughEval()
         {
-            string output = UI.Capture(() =>
-            {
-                new SilverlightSIPClient.App();
-                Deployment.Current.Dispatcher.BeginInvoke(() => { throw new InvalidOperationException("Broken"); });
-                UI.Drain();
-            });
-            Assert.Contains("Eval: throw new Error(\"Unhandled Error in Silverlight Application Broken", output);
+            Assert.Contains("Eval: throw new Error(\"Unhandled Error in Silverlight Application Broken 'quote'", UI.ReportOfUnhandledException(() => new SilverlightSIPClient.App()));
         }
 
         [Fact]

@@ -122,13 +122,7 @@ namespace Tests
         [Fact]
         public void UnhandledExceptionIsReportedThroughEvalAndThePhoneKeepsRunning()
         {
-            string output = UI.Capture(() =>
-            {
-                new _03_Webphone_Silverlight_Web2SIP_calls.App();
-                Deployment.Current.Dispatcher.BeginInvoke(() => { throw new InvalidOperationException("Broken \"quote\""); });
-                UI.Drain();
-            });
-            Assert.Contains("Eval: throw new Error(\"Unhandled Error in Silverlight Application Broken 'quote'", output);
+            Assert.Contains("Eval: throw new Error(\"Unhandled Error in Silverlight Application Broken 'quote'", UI.ReportOfUnhandledException(() => new _03_Webphone_Silverlight_Web2SIP_calls.App()));
         }
     }
 }
