@@ -5,12 +5,16 @@ using Ozeki.MediaGateway.SilverlightService;
 namespace Ozeki.MediaGateway
 {
     /// <summary>
-    /// Publishes the microphone as a stream of the gateway: each 20 ms of PCM is sent as one
-    /// narrowband Speex frame.
+    /// Publishes the microphone as a stream of the gateway: each 20 ms of PCM is encoded as one
+    /// narrowband Speex frame, and five frames go out together.
     /// </summary>
     public class MediaStreamSender
     {
-        private const int FrameBytes = 320;
+        /// <summary>
+        /// 100 ms of PCM. Mono's net.tcp channel reads at most one message every 50 ms, so a
+        /// message for each 20 ms frame would fall further and further behind.
+        /// </summary>
+        private const int PacketBytes = 5 * 320;
         private readonly MediaConnection connection;
         private readonly CodecSpeexNarrowband codec = new CodecSpeexNarrowband();
         private readonly List<byte> pending = new List<byte>();
@@ -52,12 +56,12 @@ namespace Ozeki.MediaGateway
         private void OnMicrophoneData(object sender, GenericEventArgs<byte[]> e)
         {
             pending.AddRange(e.Item);
-            while (pending.Count >= FrameBytes)
+            while (pending.Count >= PacketBytes)
             {
-                byte[] frame = pending.GetRange(0, FrameBytes).ToArray();
-                pending.RemoveRange(0, FrameBytes);
-                connection.Service.BeginSendMediaData(streamName, DataType.Audio, CodecType.Speex8000, codec.Encode(frame), timeStamp, connection.Sent(connection.Service.EndSendMediaData), null);
-                timeStamp += 20;
+                byte[] packet = pending.GetRange(0, PacketBytes).ToArray();
+                pending.RemoveRange(0, PacketBytes);
+                connection.Service.BeginSendMediaData(streamName, DataType.Audio, CodecType.Speex8000, codec.Encode(packet), timeStamp, connection.Sent(connection.Service.EndSendMediaData), null);
+                timeStamp += 100;
             }
         }
     }

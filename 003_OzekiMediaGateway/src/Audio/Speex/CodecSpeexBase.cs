@@ -6,77 +6,103 @@ using Ozeki.MediaGateway.Common;
 
 namespace Ozeki.MediaGateway.Audio.Speex
 {
-    // Speex through the native library, one 20 ms frame at a time.
+    /// <summary>
+    /// Speex codec on the native library: encodes and decodes whole 20 ms frames of 16-bit PCM.
+    /// </summary>
     internal abstract class CodecSpeexBase : ICodec
     {
-        const string Lib = "libspeex.so.1";
-        [DllImport(Lib)] static extern IntPtr speex_lib_get_mode(int mode);
-        [DllImport(Lib)] static extern IntPtr speex_encoder_init(IntPtr mode);
-        [DllImport(Lib)] static extern IntPtr speex_decoder_init(IntPtr mode);
-        [DllImport(Lib)] static extern void speex_encoder_destroy(IntPtr st);
-        [DllImport(Lib)] static extern void speex_decoder_destroy(IntPtr st);
-        [DllImport(Lib)] static extern int speex_encoder_ctl(IntPtr st, int req, ref int v);
-        [DllImport(Lib)] static extern int speex_encode_int(IntPtr st, short[] pcm, IntPtr bits);
-        [DllImport(Lib)] static extern int speex_decode_int(IntPtr st, IntPtr bits, [Out] short[] pcm);
+        private const string SpeexLibrary = "libspeex.so.1";
+        private const int SPEEX_GET_FRAME_SIZE = 3;
+        private const int SPEEX_SET_QUALITY = 4;
 
-        readonly IntPtr enc, dec;
-        readonly Bits encBits = new Bits(), decBits = new Bits();
-        readonly int frame; // samples per frame
+        [DllImport(SpeexLibrary)] private static extern IntPtr speex_lib_get_mode(int mode);
+        [DllImport(SpeexLibrary)] private static extern IntPtr speex_encoder_init(IntPtr mode);
+        [DllImport(SpeexLibrary)] private static extern IntPtr speex_decoder_init(IntPtr mode);
+        [DllImport(SpeexLibrary)] private static extern void speex_encoder_destroy(IntPtr state);
+        [DllImport(SpeexLibrary)] private static extern void speex_decoder_destroy(IntPtr state);
+        [DllImport(SpeexLibrary)] private static extern int speex_encoder_ctl(IntPtr state, int request, ref int value);
+        [DllImport(SpeexLibrary)] private static extern int speex_encode_int(IntPtr state, short[] samples, IntPtr bits);
+        [DllImport(SpeexLibrary)] private static extern int speex_decode_int(IntPtr state, IntPtr bits, [Out] short[] samples);
 
+        private readonly IntPtr encoder;
+        private readonly IntPtr decoder;
+        private readonly Bits encoderBits = new Bits();
+        private readonly Bits decoderBits = new Bits();
+
+        /// <summary>
+        /// Samples in one frame.
+        /// </summary>
+        private readonly int frameSize;
+
+        /// <summary>
+        /// Class constructor.
+        /// </summary>
+        /// <param name="mode">Band of the codec.</param>
+        /// <param name="quality">Encoding quality, 0 to 10.</param>
         protected CodecSpeexBase(BandMode mode, int quality)
         {
-            IntPtr m = speex_lib_get_mode((int)mode);
-            enc = speex_encoder_init(m);
-            dec = speex_decoder_init(m);
-            speex_encoder_ctl(enc, 4, ref quality); // SPEEX_SET_QUALITY
-            speex_encoder_ctl(enc, 3, ref frame); // SPEEX_GET_FRAME_SIZE
+            IntPtr speexMode = speex_lib_get_mode((int)mode);
+            encoder = speex_encoder_init(speexMode);
+            decoder = speex_decoder_init(speexMode);
+            speex_encoder_ctl(encoder, SPEEX_SET_QUALITY, ref quality);
+            speex_encoder_ctl(encoder, SPEEX_GET_FRAME_SIZE, ref frameSize);
         }
 
         ~CodecSpeexBase()
         {
-            if (enc == IntPtr.Zero) return;
-            speex_encoder_destroy(enc);
-            speex_decoder_destroy(dec);
-            encBits.Dispose();
-            decBits.Dispose();
+            speex_encoder_destroy(encoder);
+            speex_decoder_destroy(decoder);
+            encoderBits.Dispose();
+            decoderBits.Dispose();
         }
 
+        /// <summary>
+        /// Sample rate used by the codec.
+        /// </summary>
         public abstract int SampleRate { get; }
 
-        public Data.CodecType CodecType => Data.CodecType.Speex8000;
+        public Data.CodecType CodecType
+        {
+            get { return Data.CodecType.Speex8000; }
+        }
 
-        // Locking on this also keeps the native state alive during the calls.
+        /// <summary>
+        /// Encodes each whole frame of the PCM; a partial frame at the end is left out.
+        /// </summary>
         public byte[] Encode(byte[] data)
         {
-            lock (this)
+            lock (encoderBits)
             {
-                MemoryStream o = new MemoryStream();
-                byte[] f = new byte[frame * 2];
-                for (int i = 0; i + f.Length <= data.Length; i += f.Length)
+                MemoryStream encoded = new MemoryStream();
+                byte[] frame = new byte[frameSize * 2];
+                for (int offset = 0; offset + frame.Length <= data.Length; offset += frame.Length)
                 {
-                    Buffer.BlockCopy(data, i, f, 0, f.Length);
-                    encBits.Reset();
-                    speex_encode_int(enc, f.ToShortArray(), encBits.Ptr);
-                    byte[] b = encBits.Write();
-                    o.Write(b, 0, b.Length);
+                    Buffer.BlockCopy(data, offset, frame, 0, frame.Length);
+                    encoderBits.Reset();
+                    speex_encode_int(encoder, frame.ToShortArray(), encoderBits.Pointer);
+                    byte[] bytes = encoderBits.Write();
+                    encoded.Write(bytes, 0, bytes.Length);
                 }
-                return o.ToArray();
+                return encoded.ToArray();
             }
         }
 
+        /// <summary>
+        /// Decodes every frame of the data to PCM.
+        /// </summary>
         public byte[] Decode(byte[] data)
         {
-            lock (this)
+            lock (decoderBits)
             {
-                MemoryStream o = new MemoryStream();
-                short[] f = new short[frame];
-                decBits.Read(data);
-                while (decBits.NextFrame() && speex_decode_int(dec, decBits.Ptr, f) == 0)
+                MemoryStream decoded = new MemoryStream();
+                short[] samples = new short[frameSize];
+                decoderBits.Read(data);
+                while (decoderBits.NextFrame() && speex_decode_int(decoder, decoderBits.Pointer, samples) == 0)
                 {
-                    byte[] b = f.ToByteArray();
-                    o.Write(b, 0, b.Length);
+                    byte[] bytes = samples.ToByteArray();
+                    decoded.Write(bytes, 0, bytes.Length);
                 }
-                return o.ToArray();
+                return decoded.ToArray();
             }
         }
     }

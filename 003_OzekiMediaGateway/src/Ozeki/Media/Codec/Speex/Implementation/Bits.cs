@@ -3,50 +3,75 @@ using System.Runtime.InteropServices;
 
 namespace Ozeki.Media.Codec.Speex.Implementation
 {
-    // Holds a native SpeexBits struct.
+    /// <summary>
+    /// Bits container: holds the native SpeexBits that frames are encoded into and decoded from.
+    /// </summary>
     internal class Bits : IDisposable
     {
-        const string Lib = "libspeex.so.1";
-        [DllImport(Lib)] static extern void speex_bits_init(IntPtr b);
-        [DllImport(Lib)] static extern void speex_bits_destroy(IntPtr b);
-        [DllImport(Lib)] static extern void speex_bits_reset(IntPtr b);
-        [DllImport(Lib)] static extern int speex_bits_nbytes(IntPtr b);
-        [DllImport(Lib)] static extern int speex_bits_write(IntPtr b, byte[] d, int max);
-        [DllImport(Lib)] static extern void speex_bits_read_from(IntPtr b, byte[] d, int len);
-        [DllImport(Lib)] static extern int speex_bits_remaining(IntPtr b);
-        [DllImport(Lib)] static extern void speex_bits_advance(IntPtr b, int n);
+        private const string SpeexLibrary = "libspeex.so.1";
 
-        // The struct is 48 bytes on 64-bit; 64 leaves room.
-        public IntPtr Ptr { get; private set; } = Marshal.AllocHGlobal(64);
+        [DllImport(SpeexLibrary)] private static extern void speex_bits_init(IntPtr bits);
+        [DllImport(SpeexLibrary)] private static extern void speex_bits_destroy(IntPtr bits);
+        [DllImport(SpeexLibrary)] private static extern void speex_bits_reset(IntPtr bits);
+        [DllImport(SpeexLibrary)] private static extern int speex_bits_nbytes(IntPtr bits);
+        [DllImport(SpeexLibrary)] private static extern int speex_bits_write(IntPtr bits, byte[] data, int maxLength);
+        [DllImport(SpeexLibrary)] private static extern void speex_bits_read_from(IntPtr bits, byte[] data, int length);
+        [DllImport(SpeexLibrary)] private static extern int speex_bits_remaining(IntPtr bits);
+        [DllImport(SpeexLibrary)] private static extern void speex_bits_advance(IntPtr bits, int count);
 
-        public Bits() { speex_bits_init(Ptr); }
-
-        public void Reset() => speex_bits_reset(Ptr);
-
-        // The packed bits, padded to a whole byte.
-        public byte[] Write()
+        /// <summary>
+        /// Class constructor. The native struct takes 48 bytes on 64-bit; 64 leaves room.
+        /// </summary>
+        public Bits()
         {
-            byte[] d = new byte[speex_bits_nbytes(Ptr)];
-            speex_bits_write(Ptr, d, d.Length);
-            return d;
+            Pointer = Marshal.AllocHGlobal(64);
+            speex_bits_init(Pointer);
         }
 
-        public void Read(byte[] d) => speex_bits_read_from(Ptr, d, d.Length);
+        /// <summary>
+        /// The native SpeexBits.
+        /// </summary>
+        public IntPtr Pointer { get; private set; }
 
-        // Skips a frame's padding; true while a whole byte is left.
+        public void Reset()
+        {
+            speex_bits_reset(Pointer);
+        }
+
+        /// <summary>
+        /// Gives the bits written so far, padded to whole bytes.
+        /// </summary>
+        public byte[] Write()
+        {
+            byte[] data = new byte[speex_bits_nbytes(Pointer)];
+            speex_bits_write(Pointer, data, data.Length);
+            return data;
+        }
+
+        /// <summary>
+        /// Takes the data of one or more frames to decode.
+        /// </summary>
+        public void Read(byte[] data)
+        {
+            speex_bits_read_from(Pointer, data, data.Length);
+        }
+
+        /// <summary>
+        /// Skips the padding of the frame before; true while a whole byte is left.
+        /// </summary>
         public bool NextFrame()
         {
-            int r = speex_bits_remaining(Ptr);
-            speex_bits_advance(Ptr, r % 8);
-            return r >= 8;
+            int remaining = speex_bits_remaining(Pointer);
+            speex_bits_advance(Pointer, remaining % 8);
+            return remaining >= 8;
         }
 
         public void Dispose()
         {
-            if (Ptr == IntPtr.Zero) return;
-            speex_bits_destroy(Ptr);
-            Marshal.FreeHGlobal(Ptr);
-            Ptr = IntPtr.Zero;
+            if (Pointer == IntPtr.Zero) return;
+            speex_bits_destroy(Pointer);
+            Marshal.FreeHGlobal(Pointer);
+            Pointer = IntPtr.Zero;
         }
     }
 }
