@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Media;
@@ -11,6 +13,7 @@ using Ozeki.MediaGateway.Audio;
 using Ozeki.MediaGateway.Audio.Speex;
 using Ozeki.MediaGateway.Client;
 using Ozeki.MediaGateway.SilverlightService;
+using Ozeki.MediaGateway.SocketClient;
 using Ozeki.MediaGateway.Video;
 using Xunit;
 
@@ -145,6 +148,33 @@ namespace Tests
             Assert.All(frames, length => Assert.Equal(5 * 3 * 4, length));
             Assert.Equal(5, sink.Format.PixelWidth);
             Assert.Equal(3, sink.Format.PixelHeight);
+        }
+
+        [Fact]
+        public void MediaSocketRaisesChunksOneAtATimeInOrder()
+        {
+            TcpListener gateway = new TcpListener(IPAddress.Loopback, 0);
+            gateway.Start();
+            SocketCommunicator socket = new SocketCommunicator("client");
+            List<string> events = new List<string>();
+            socket.MediaReceivedOnSocket += (sender, e) =>
+            {
+                lock (events) events.Add("start " + e.Item[0]);
+                if (e.Item[0] == 1) Thread.Sleep(500);
+                lock (events) events.Add("end " + e.Item[0]);
+            };
+            // The media socket is on the port after the gateway's.
+            socket.Connect("localhost:" + (((IPEndPoint)gateway.LocalEndpoint).Port - 1) + "/SIPGateway");
+            using (TcpClient media = gateway.AcceptTcpClient())
+            {
+                Thread.Sleep(200);
+                media.GetStream().WriteByte(1);
+                Thread.Sleep(200);
+                media.GetStream().WriteByte(2);
+                Thread.Sleep(800);
+            }
+            gateway.Stop();
+            lock (events) Assert.Equal(new[] { "start 1", "end 1", "start 2", "end 2" }, events.ToArray());
         }
 
         [Fact]

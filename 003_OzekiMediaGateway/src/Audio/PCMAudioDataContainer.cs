@@ -109,8 +109,9 @@ namespace Ozeki.MediaGateway.Audio
 
             lock (locker)
             {
-                // Once inactive, null is returned even if packets are still queued.
-                if (IsActive)
+                // Once inactive, null is returned even if packets are still queued; null too when
+                // the container turned active after the wait ended on an empty queue.
+                if (IsActive && queue.Count > 0)
                 {
                     byte[] lastPackate = queue.Dequeue();
 

@@ -74,6 +74,8 @@ namespace Ozeki.MediaGateway.SocketClient
             else
             {
                 Logger.Instance.LogEvent(LogCodes.TempDebug, "Socket client can'T Conncet to the server!");
+                e.Dispose();
+                OnCloseConnection();
             }
         }
 
@@ -83,28 +85,33 @@ namespace Ozeki.MediaGateway.SocketClient
 
         public void StartReceiving()
         {
-            // Each receive gets a fresh buffer, because the previous one is still being copied
-            // from when the next receive is posted.
-            byte[] buffer = new byte[clientSocket.ReceiveBufferSize];
-
-            SocketAsyncEventArgs receiveEventArgs = new SocketAsyncEventArgs();
-            receiveEventArgs.Completed += this.OnReceiveCompleted;
-            receiveEventArgs.SetBuffer(buffer, 0, buffer.Length);
-            if (!clientSocket.ReceiveAsync(receiveEventArgs))
+            SocketAsyncEventArgs receiveEventArgs;
+            do
             {
+                // Each receive gets a fresh buffer and event args, because the handler disposes the
+                // previous ones.
+                byte[] buffer = new byte[clientSocket.ReceiveBufferSize];
+
+                receiveEventArgs = new SocketAsyncEventArgs();
+                receiveEventArgs.Completed += this.OnReceiveCompleted;
+                receiveEventArgs.SetBuffer(buffer, 0, buffer.Length);
+                if (clientSocket.ReceiveAsync(receiveEventArgs))
+                    return;
+
                 // Marks a receive that finished synchronously, so the handler can tell it from an
                 // asynchronous completion.
                 receiveEventArgs.UserToken = true;
 
                 // The handler has to be called directly here because Completed is not raised for a
-                // synchronous completion.
+                // synchronous completion. The loop then posts the next receive, so a stream that
+                // keeps completing synchronously does not deepen the stack.
                 OnReceiveCompleted(clientSocket, receiveEventArgs);
-            }
+            } while (receiveEventArgs.BytesTransferred > 0);
         }
         private void OnReceiveCompleted(object sender, SocketAsyncEventArgs e)
         {
-            // Zero bytes means the peer closed the stream or the receive failed, and no new
-            // receive is posted then.
+            // Zero bytes means the peer closed the stream or the receive failed: no new receive
+            // is posted then, and the connection is closed and reported.
             if (e.BytesTransferred > 0)
             {
                 var tempEvent = MediaReceivedOnSocket;
@@ -124,23 +131,22 @@ namespace Ozeki.MediaGateway.SocketClient
                     {
                     }
 
-                    // On an asynchronous completion the next receive is posted before handlers
-                    // run, so slow handlers do not hold up the socket.
-                    StartReceiving();
-
+                    // On an asynchronous completion handlers run before the next receive is
+                    // posted too, so chunks are raised one at a time and in order.
                     if (tempEvent != null)
                     {
                         tempEvent(this, new GenericEventArgs<Byte[]>(datas));
 
                     }
 
+                    StartReceiving();
+
                 }
                 else
                 {
 
-                    // On a synchronous completion handlers run first and only then is the next
-                    // receive posted, so the order of events is kept while StartReceiving
-                    // recurses.
+                    // On a synchronous completion handlers run first, and StartReceiving's loop
+                    // then posts the next receive.
                     if (tempEvent != null)
                     {
                         tempEvent(this, new GenericEventArgs<Byte[]>(datas));
@@ -156,9 +162,12 @@ namespace Ozeki.MediaGateway.SocketClient
 
                     }
 
-                    StartReceiving();
-
                 }
+            }
+            else
+            {
+                e.Dispose();
+                OnCloseConnection();
             }
         }
 
