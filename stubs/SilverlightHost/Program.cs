@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -60,10 +61,15 @@ namespace SilverlightHost
                 }
             }
             Deployment.Current.Dispatcher.Invoke(() => app.RaiseExit());
-            // The app's connections may still hold threads open.
-            Environment.Exit(0);
+            // The app's connections may still hold threads open, and Mono's Environment.Exit can
+            // spin on one that waits for a service call in flight, so the process ends at once.
+            Console.Out.Flush();
+            _exit(0);
             return 0;
         }
+
+        [DllImport("libc")]
+        static extern void _exit(int status);
 
         /// <summary>The open ChildWindow's elements first, then the page's.</summary>
         static IEnumerable<FrameworkElement> Screen(Application app)
