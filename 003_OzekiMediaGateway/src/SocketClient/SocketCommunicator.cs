@@ -22,7 +22,7 @@ namespace Ozeki.MediaGateway.SocketClient
         private const int BUFFER_SIZE = 80000;
 
         private Socket clientSocket;
-        private string clientD;
+        private string clientId;
 
         public event EventHandler<GenericEventArgs<Byte[]>> MediaReceivedOnSocket;
 
@@ -33,9 +33,9 @@ namespace Ozeki.MediaGateway.SocketClient
 
         #region Ctor
 
-        public SocketCommunicator(string parclientID)
+        public SocketCommunicator(string clientId)
         {
-            clientD = parclientID;          
+            this.clientId = clientId;          
         }
 
 
@@ -58,18 +58,18 @@ namespace Ozeki.MediaGateway.SocketClient
                     SocketClientAccessPolicyProtocol = SocketClientAccessPolicyProtocol.Tcp
 #endif
                 };
-                connectEventArgs.Completed += OnConncetCompleted;
+                connectEventArgs.Completed += OnConnectCompleted;
                 clientSocket.ConnectAsync(connectEventArgs);     
         }
 
-        private void OnConncetCompleted(object sender, SocketAsyncEventArgs e)
+        private void OnConnectCompleted(object sender, SocketAsyncEventArgs e)
         {
             if (e.SocketError == SocketError.Success)
             {
                 Logger.Instance.LogEvent(LogCodes.TempDebug, "Socket client Connceted Successfully!");
                 // Identification is sent before receiving starts, so the server sees the client ID
                 // first.
-                this.SendIdentificaton();
+                this.SendIdentification();
             }
             else
             {
@@ -224,9 +224,9 @@ namespace Ozeki.MediaGateway.SocketClient
         /// <summary>
         /// Send the identification to the server.
         /// </summary>
-        private void SendIdentificaton()
+        private void SendIdentification()
         {
-            this.Send_Bytes(Encoding.UTF8.GetBytes(clientD));
+            this.Send_Bytes(Encoding.UTF8.GetBytes(clientId));
             this.StartReceiving();
 
         }
@@ -251,13 +251,13 @@ namespace Ozeki.MediaGateway.SocketClient
                 string[] addressSegments = serverAddress.Split(':');
                 if (addressSegments != null && addressSegments.Length >= 2)
                 {
-                    var segments2 = addressSegments[1].Split('/');
-                    if (segments2 != null && segments2.Length >= 1)
+                    var portAndPath = addressSegments[1].Split('/');
+                    if (portAndPath != null && portAndPath.Length >= 1)
                     {
                         hostPort = new string[2];
 
                         hostPort[0] = addressSegments[0];
-                        hostPort[1] = segments2[0];
+                        hostPort[1] = portAndPath[0];
                     }
                 }
                 return hostPort;
