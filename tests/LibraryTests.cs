@@ -113,11 +113,11 @@ namespace Tests
         public void AudioContainerKeepsTheNewest41PacketsAndGivesNullOnceInactive()
         {
             PCMAudioDataContainer container = new PCMAudioDataContainer();
-            for (byte i = 0; i < 50; i++) container.WriteAudiStream(new[] { i });
+            for (byte i = 0; i < 50; i++) container.WriteAudioStream(new[] { i });
             container.IsActive = true;
-            Assert.Equal(9, container.ReadAudiStream().ReadByte());
+            Assert.Equal(9, container.ReadAudioStream().ReadByte());
             container.IsActive = false;
-            Assert.Null(container.ReadAudiStream());
+            Assert.Null(container.ReadAudioStream());
         }
 
         [Fact]

@@ -20,7 +20,7 @@ namespace Ozeki.MediaGateway
 
         internal void Write(byte[] pcm)
         {
-            container.WriteAudiStream(pcm);
+            container.WriteAudioStream(pcm);
         }
 
         internal void Stop()

@@ -22,7 +22,7 @@ namespace Ozeki.MediaGateway.Audio
         ManualResetEvent mReadEvent;
 
         /// <summary>
-        /// Milliseconds the reader waits per poll in ReadAudiStream before it checks the queue
+        /// Milliseconds the reader waits per poll in ReadAudioStream before it checks the queue
         /// again.
         /// </summary>
         private int _ReadWriteTimeout = 10;         //NOTE: do not touch
@@ -43,7 +43,7 @@ namespace Ozeki.MediaGateway.Audio
         /// <summary>
         /// Is the container full of fake data.
         /// </summary>
-        public bool ISFakeSample
+        public bool IsFakeSample
         {
             get;
             set;
@@ -56,8 +56,8 @@ namespace Ozeki.MediaGateway.Audio
         /// </summary>
         public PCMAudioDataContainer()
         {
-            ISFakeSample = true;
-            // Starts inactive, so ReadAudiStream returns null until IsActive is set to true.
+            IsFakeSample = true;
+            // Starts inactive, so ReadAudioStream returns null until IsActive is set to true.
             IsActive = false;
             locker = new Object();
             queue = new Queue<byte[]>();
@@ -71,7 +71,7 @@ namespace Ozeki.MediaGateway.Audio
         /// Writes data to the container.
         /// </summary>
         /// <param name="data">PCM audio data.</param>
-        public void WriteAudiStream(byte[] data)
+        public void WriteAudioStream(byte[] data)
         {
             lock (locker)
             {
@@ -94,7 +94,7 @@ namespace Ozeki.MediaGateway.Audio
         /// Reads data from the container.
         /// </summary>
         /// <returns>PCM audio stream.</returns>
-        public MemoryStream ReadAudiStream()
+        public MemoryStream ReadAudioStream()
         {
             while (IsActive && queue.Count == 0)
             {
@@ -113,10 +113,10 @@ namespace Ozeki.MediaGateway.Audio
                 // the container turned active after the wait ended on an empty queue.
                 if (IsActive && queue.Count > 0)
                 {
-                    byte[] lastPackate = queue.Dequeue();
+                    byte[] lastPacket = queue.Dequeue();
 
                     // The stream wraps the dequeued array without copying it.
-                    MemoryStream stream = new MemoryStream(lastPackate);
+                    MemoryStream stream = new MemoryStream(lastPacket);
 
                     return stream;
                 }

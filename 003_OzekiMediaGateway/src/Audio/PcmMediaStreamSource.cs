@@ -24,7 +24,7 @@ namespace Ozeki.MediaGateway.Audio
 
         private MediaStreamDescription audioStreamDescription;
 
-        private PCMAudioDataContainer kont;
+        private PCMAudioDataContainer container;
 
         // The current position at the start of the current frame.
         long currentFrameStartPosition;
@@ -68,10 +68,10 @@ namespace Ozeki.MediaGateway.Audio
         /// Each sample takes BitsPerSample / 8 = 2 bytes per channel, so 8000 Hz mono gives a
         /// byteRate of 16000 bytes per second.
         /// </summary>
-        public PcmMediaStreamSource(PCMAudioDataContainer kontener, int sampleRate, int channelCount)
+        public PcmMediaStreamSource(PCMAudioDataContainer container, int sampleRate, int channelCount)
         {
             mentendohang = new MemoryStream();
-            kont = kontener;
+            this.container = container;
 
             this.audioStream = audioStream;
             this.sampleRate = sampleRate;
@@ -134,7 +134,7 @@ namespace Ozeki.MediaGateway.Audio
 
             // May block, polling every 10 ms, until a packet arrives or the container goes
             // inactive; null means inactive.
-            MemoryStream sampleStream = kont.ReadAudiStream();
+            MemoryStream sampleStream = container.ReadAudioStream();
 
             // The first else pairs with the inner if. The second handles a null stream, which
             // yields a sample of zero bytes.
@@ -155,12 +155,12 @@ namespace Ozeki.MediaGateway.Audio
 
             // sampleduration is passed as the byte count of the sample. The duration is fixed at
             // 20 ms (200000 ticks) and the timestamp at 0.
-            MediaStreamSample Sample = new MediaStreamSample(audioStreamDescription, sampleStream, 0, sampleduration, 0, new TimeSpan(0, 0, 0, 0, 20).Ticks, emptySampleDict);
+            MediaStreamSample sample = new MediaStreamSample(audioStreamDescription, sampleStream, 0, sampleduration, 0, new TimeSpan(0, 0, 0, 0, 20).Ticks, emptySampleDict);
    
             // 320 bytes is 20 ms of 16-bit mono audio at 8000 Hz: 8000 × 2 × 0.02.
             currentPosition += 320;
 
-            ReportGetSampleCompleted(Sample);
+            ReportGetSampleCompleted(sample);
         }
 
         /// <summary>
