@@ -22,15 +22,14 @@ namespace Ozeki.MediaGateway.Video
             {
 
 
-                System.Windows.Media.Imaging.WriteableBitmap wbitmap = bmp;
-                int w = wbitmap.PixelWidth;
-                int h = wbitmap.PixelHeight;
+                int w = bmp.PixelWidth;
+                int h = bmp.PixelHeight;
 
                 int[] inPixels;
 
                 // Silverlight pixels are premultiplied ARGB ints in row-major order. Alpha is
                 // dropped below.
-                inPixels = wbitmap.Pixels;
+                inPixels = bmp.Pixels;
 
                 byte[][,] pixels = new byte[3][,];
                 // FluxJpeg indexes each channel plane as [x, y], column first.
