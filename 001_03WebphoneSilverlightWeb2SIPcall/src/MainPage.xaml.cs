@@ -181,15 +181,15 @@ namespace _03_Webphone_Silverlight_Web2SIP_calls
 	    * This callback method informs the web phone, that 
 	    * there is an inbound call incoming from remote ID. 
 	    * 
-	    * @param remotpartyId Identification of the caller.
+	    * @param remotePartyId Identification of the caller.
 	    * @return void
 	    */
-        public void OnCallRequest(string remotpartyId)
+        public void OnCallRequest(string remotePartyId)
         {
             // Entering InRinging enables Call, so the same button accepts the incoming call.
             setPhoneState(PhoneState.InRinging);
             InvokeGUIThread(() =>
-                txtboxInfo.Text = "Call received from " + remotpartyId);
+                txtboxInfo.Text = "Call received from " + remotePartyId);
         }
 
         /**
@@ -197,18 +197,18 @@ namespace _03_Webphone_Silverlight_Web2SIP_calls
 	    * a call between two participants by setting up RTP
 	    * audio streams.
 	    * 
-	    * @param publisStreamName Identification of the publish stream.
+	    * @param publishStreamName Identification of the publish stream.
 	    * @param playStreamName Identification of the receiver stream.
 	    * @return void
 	    */
-        public void OnInCall(string publisStreamName, string playStreamName)
+        public void OnInCall(string publishStreamName, string playStreamName)
         {
             // The microphone is published under the first name and the remote audio is played from
             // the second. audioPlayer is only created once the connection reports Connected.
             streamSender = new MediaStreamSender(connection);
             microphone = Microphone.GetMicrophone("default");
             streamSender.AttachMicrophone(microphone);
-            streamSender.Publish(publisStreamName);
+            streamSender.Publish(publishStreamName);
             // Start receiving a RTP audio stream from a remote party
             streamReceiver = new MediaStreamReceiver(connection);
             streamReceiver.AttachAudioPlayer(audioPlayer);

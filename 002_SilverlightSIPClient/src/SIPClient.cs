@@ -115,11 +115,11 @@ namespace SilverlightSIPClient
         /// Local microphone audio is published under the first name and remote audio is played from
         /// the second. Each device is attached before its stream starts.
         /// </summary>
-        public void OnInCall(string publisStreamName, string playStreamName)
+        public void OnInCall(string publishStreamName, string playStreamName)
         {
             mediaStreamSender = new MediaStreamSender(mediaConnection);
             mediaStreamSender.AttachMicrophone(microphone);
-            mediaStreamSender.Publish(publisStreamName);
+            mediaStreamSender.Publish(publishStreamName);
 
             mediaStreamReceiver = new MediaStreamReceiver(mediaConnection);
             mediaStreamReceiver.AttachAudioPlayer(audioPlayer);
