@@ -73,7 +73,6 @@ namespace Ozeki.MediaGateway.Audio
             mentendohang = new MemoryStream();
             this.container = container;
 
-            this.audioStream = audioStream;
             this.sampleRate = sampleRate;
             this.channelCount = channelCount;
 
