@@ -242,32 +242,32 @@ namespace SilverlightSIPClient
 
         #region Attributes
       
-        private string _lblUserName;
+        private string _userName;
 
         public string UserName {
-            get { return _lblUserName; }
+            get { return _userName; }
             set {
-                _lblUserName = value;
+                _userName = value;
                 OnPropertyChanged("UserName");
             }
         }
 
-        private string _lblConnectionStatus;
+        private string _connectionStatus;
 
         public string ConnectionStatus {
-            get { return _lblConnectionStatus; }
+            get { return _connectionStatus; }
             set {
-                _lblConnectionStatus = value;
+                _connectionStatus = value;
                 OnPropertyChanged("ConnectionStatus");
             }
         }
 
-        private string _lblCallInfo;
+        private string _callInfo;
 
         public string CallInfo {
-            get { return _lblCallInfo; }
+            get { return _callInfo; }
             set {
-                _lblCallInfo = value;
+                _callInfo = value;
                 OnPropertyChanged("CallInfo");
             }
         }
