@@ -12,6 +12,7 @@ using Ozeki.MediaGateway;
 using Ozeki.MediaGateway.Audio;
 using Ozeki.MediaGateway.Audio.Speex;
 using Ozeki.MediaGateway.Client;
+using Ozeki.MediaGateway.Common;
 using Ozeki.MediaGateway.SilverlightService;
 using Ozeki.MediaGateway.SocketClient;
 using Ozeki.MediaGateway.Video;
@@ -33,17 +34,13 @@ namespace Tests
         /// <summary>16-bit mono PCM of a 440 Hz tone at 8 kHz.</summary>
         public static byte[] Tone(double seconds)
         {
-            short[] samples = Enumerable.Range(0, (int)(8000 * seconds)).Select(i => (short)(8000 * Math.Sin(2 * Math.PI * 440 * i / 8000))).ToArray();
-            byte[] pcm = new byte[samples.Length * 2];
-            Buffer.BlockCopy(samples, 0, pcm, 0, pcm.Length);
-            return pcm;
+            return Enumerable.Range(0, (int)(8000 * seconds)).Select(i => (short)(8000 * Math.Sin(2 * Math.PI * 440 * i / 8000))).ToArray().ToByteArray();
         }
 
         /// <summary>The main frequency of 8 kHz 16-bit PCM, from its zero crossings.</summary>
         public static double Frequency(byte[] pcm)
         {
-            short[] samples = new short[pcm.Length / 2];
-            Buffer.BlockCopy(pcm, 0, samples, 0, samples.Length * 2);
+            short[] samples = pcm.ToShortArray();
             int crossings = samples.Zip(samples.Skip(1), (a, b) => (a < 0) != (b < 0)).Count(c => c);
             return crossings / 2.0 / (samples.Length / 8000.0);
         }
